@@ -131,6 +131,11 @@ namespace Synorix.NesTracker
 			{
 				FileOpen(filename);
 			}
+			// A file that could not be opened leaves no project, so the start goes on with a new song.
+			if (project == null)
+			{
+				SetProject(new Project());
+			}
 
 			ResizeBegin += new EventHandler(NesTracker_ResizeBegin);
 			ResizeEnd += new EventHandler(NesTracker_ResizeEnd);

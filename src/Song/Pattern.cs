@@ -81,7 +81,7 @@ namespace Synorix.NesTracker.Song
 				{
 					for (int r = selection.Top; r < selection.Bottom; ++r)
 					{
-						((PatternCell)channels[c][r]).Transpose(semitones);
+						(channels[c][r] as PatternCell)?.Transpose(semitones);
 					}
 				}
 			}
@@ -96,7 +96,7 @@ namespace Synorix.NesTracker.Song
 					for (int r = selection.Y; r < selection.Bottom; ++r)
 					{
 						PatternCell pc = channels[c][r] as PatternCell;
-						if (pc.HasVolume || pc.HasNote)
+						if (pc != null && (pc.HasVolume || pc.HasNote))
 							pc.GenericValue += amount;
 					}
 				}
@@ -112,7 +112,7 @@ namespace Synorix.NesTracker.Song
 					for (int r = selection.Top; r < selection.Bottom; ++r)
 					{
 						PatternCell pc = channels[c][r] as PatternCell;
-						if (pc.IsolatedVolume)
+						if (pc != null && pc.IsolatedVolume)
 							pc.ClearVolume();
 					}
 				}
@@ -136,7 +136,7 @@ namespace Synorix.NesTracker.Song
 					for (int r = selection.Top; r < selection.Bottom; ++r)
 					{
 						PatternCell pc = channels[c][r] as PatternCell;
-						if (pc.HasInstrument)
+						if (pc != null && pc.HasInstrument)
 							pc.Instrument = inst;
 					}
 				}

@@ -69,7 +69,7 @@ namespace Synorix.NesTracker.Synth
         }
 
         protected override void SetPeriodIncrement() {
-            PeriodIncrement = timerPeriodTable[Period] / ClockRatio / (double)1;
+            PeriodIncrement = timerPeriodTable[Period] / (double)ClockRatio;
         }
 
         /// <summary>

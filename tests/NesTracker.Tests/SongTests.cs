@@ -1,0 +1,130 @@
+using System.Drawing;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using Synorix.Audio;
+using Synorix.NesTracker.Song;
+using Xunit;
+
+namespace Synorix.NesTracker.Tests
+{
+	[Collection("Form")]
+	public class SongTests
+	{
+		public SongTests(FormFixture form) { }
+
+		private static string WriteWav(float[] data)
+		{
+			string path = Path.Combine(Path.GetTempPath(), "nestracker-test.wav");
+			Sample s = new Sample();
+			s.Data = data;
+			using (FileStream fs = File.Create(path))
+				s.ToStream().CopyTo(fs);
+			return path;
+		}
+
+		private static Project MakeSong()
+		{
+			Project p = new Project();
+			p.Header.SongName = "Tune";
+			p.Header.ComposerName = "Me";
+			p.Header.Copyright = "2026";
+			p.Header.InitialSpeed = 4;
+			p.RowHighlightMajor = 8;
+			PatternCell c = p.Patterns[0].GetCell(0, 0);
+			c.Note = new NotePitch(48);
+			c.Instrument = 1;
+			c.Volume = 5;
+			c.Delay = 3;
+			p.Patterns[0].GetCell(3, 2).Note = NotePitch.NoteOff;
+			p.Patterns[0].GetCell(4, 2).Volume = 7;
+			p.Patterns[0].Input(Keys.D3, 5, 1, 0);
+			p.Patterns[0].Input(Keys.D0, 5, 7, 0);
+			p.Sequence.Input(Keys.L, 0, 1, 0);
+			p.Sequence.Input(Keys.D1, 0, 2, 1);
+			p.Instruments[1].Input(Keys.W, 0, 1, 0);
+			p.Instruments[1].Input(Keys.D4, 0, 1, 1);
+			p.Samples[2] = new DmcSample(WriteWav(new float[] { 0, 0.5f, 1, 0.5f, 0, -0.5f, -1, -0.5f, 0, 0.5f, 1, 0.5f, 0, -0.5f, -1, -0.5f }));
+			p.Samples[2].Oversampling = 2;
+			p.Samples[2].Loop = true;
+			return p;
+		}
+
+		[Fact]
+		public void SaveAndOpenGiveTheSameSong()
+		{
+			Project saved = MakeSong();
+			string path = Path.Combine(Path.GetTempPath(), "nestracker-test.nest");
+			using (FileStream fs = new FileStream(path, FileMode.Create))
+				saved.Pack(new BinaryWriter(fs));
+			Project opened = new Project();
+			using (FileStream fs = new FileStream(path, FileMode.Open))
+				opened.Unpack(new BinaryReader(fs));
+
+			Assert.Equal("Tune", opened.Header.SongName);
+			Assert.Equal("Me", opened.Header.ComposerName);
+			Assert.Equal("2026", opened.Header.Copyright);
+			Assert.Equal(4, opened.initialSpeed);
+			Assert.Equal(8, opened.RowHighlightMajor);
+			for (int row = 0; row < Pattern.DefaultSize; row++)
+				Assert.Equal(saved.Patterns[0].GetRowString(row), opened.Patterns[0].GetRowString(row));
+			Assert.Equal("C-4 B 5 3 ", opened.Patterns[0].GetRowString(0).Substring(0, 10));
+			Assert.True(opened.Patterns[0].SpeedSettings[7].IsCut);
+			Assert.Equal(new[] { 0, PatternIndex.LoopStart, 1, PatternIndex.Empty },
+				new[] { opened.Sequence.GetValueAt(0), opened.Sequence.GetValueAt(1), opened.Sequence.GetValueAt(2), opened.Sequence.GetValueAt(3) });
+			InstrumentElement e = opened.Instruments[1].CommandList[1];
+			Assert.Equal(InstrumentCommand.Wait, e.Cmd);
+			Assert.Equal(4, e.Arg);
+			DmcSample s = opened.Samples[2];
+			Assert.Equal("nestracker-test", s.Name);
+			Assert.True(s.Loop);
+			Assert.Equal(2, s.Oversampling);
+			Assert.Equal(saved.Samples[2].DmcData, s.DmcData);
+			Assert.Equal(0, opened.Samples[3].Length);
+		}
+
+		[Fact]
+		public void NsfHoldsTheEngineWithTheNamesThenTheSongData()
+		{
+			MemoryStream ms = new MemoryStream();
+			new NSFSerializer(ms).Write(MakeSong());
+			byte[] nsf = ms.ToArray();
+
+			Assert.Equal("NESM\x1a", Encoding.ASCII.GetString(nsf, 0, 5));
+			Assert.Equal("Tune\0", Encoding.ASCII.GetString(nsf, 14, 5));
+			Assert.Equal("Me\0", Encoding.ASCII.GetString(nsf, 46, 3));
+			Assert.Equal("2026\0", Encoding.ASCII.GetString(nsf, 78, 5));
+			int dataStart = Properties.Resources.nesengine.Length;
+			Assert.Equal(4, nsf[dataStart]);
+			// The sequence pointer addresses its data as loaded at $8000 after the header: its
+			// length byte counts the two real orders plus two, then the loop order (1) plus two.
+			int sequence = nsf[dataStart + 6] | nsf[dataStart + 7] << 8;
+			Assert.Equal(new byte[] { 4, 3 }, new[] { nsf[sequence - 0x8000 + 128], nsf[sequence - 0x8000 + 129] });
+		}
+
+		[Fact]
+		public void NotesAreTypedAtTheBaseOctaveAndTransposed()
+		{
+			KeyedPatternEditor editor = new KeyedPatternEditor();
+			Pattern pattern = new Pattern();
+			editor.Data = pattern;
+			NesTracker.BaseOctave = 3;
+			NesTracker.CurrentInstrumentNumber = 2;
+			editor.Press(Keys.Z, Keys.Q, PatternCell.NoteOffKey, Keys.OemPeriod);
+			Assert.Equal("C-3 C . |", pattern.GetCell(0, 0).ToString());
+			Assert.Equal("C-4 C . |", pattern.GetCell(0, 1).ToString());
+			Assert.True(pattern.GetCell(0, 2).Note.IsNoteOff());
+			Assert.Equal(4, editor.CursorRow);
+
+			editor.Press(Keys.Alt | Keys.L, Keys.Alt | Keys.L, Keys.Alt | Keys.Q, Keys.Control | Keys.Alt | Keys.A);
+			Assert.Equal("C#2", pattern.GetCell(0, 0).Note.ToString());
+			editor.Press(Keys.Right, Keys.Right, Keys.D9, Keys.D5);
+			Assert.Equal(5, pattern.GetCell(0, 4).Volume);
+			NesTracker.CurrentInstrumentNumber = 1;
+			editor.Press(Keys.Alt | Keys.S, Keys.Alt | Keys.W);
+			Assert.Equal(1, pattern.GetCell(0, 1).Instrument);
+			Assert.False(pattern.GetCell(0, 4).HasVolume);
+			NesTracker.CurrentInstrumentNumber = -1;
+		}
+	}
+}
