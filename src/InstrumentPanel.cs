@@ -275,15 +275,7 @@ namespace Synorix.NesTracker
 			{
 				return;
 			}
-			try
-			{
-				_samples[Slot] = new DmcSample(openFileDialog1.FileName);
-			}
-			catch (Exception ex)
-			{
-				MessageBox.Show("Could not load " + openFileDialog1.FileName + ": " + ex.Message, "NesTracker");
-				return;
-			}
+			_samples[Slot] = new DmcSample(openFileDialog1.FileName);
 			filling = true;
 			lstSamples.Items[Slot] = SampleText(Slot);
 			filling = false;

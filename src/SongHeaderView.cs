@@ -75,7 +75,7 @@ namespace Synorix.NesTracker
 		}
 
 		/// <summary>
-		/// The header being edited; setting it shows its values.
+		/// The header being edited; setting it shows its values and raises both highlight events.
 		/// </summary>
 		public ProjectHeader Header
 		{
@@ -91,6 +91,15 @@ namespace Synorix.NesTracker
 				SetNumber(numRowMajor, value.RowHighlightMajor);
 				SetNumber(numRowMinor, value.RowHighlightMinor);
 				filling = false;
+				// A new header brings its own row highlights.
+				if (RowMajorChanged != null)
+				{
+					RowMajorChanged(this, EventArgs.Empty);
+				}
+				if (RowMinorChanged != null)
+				{
+					RowMinorChanged(this, EventArgs.Empty);
+				}
 			}
 		}
 
