@@ -126,5 +126,128 @@ namespace Synorix.NesTracker.Tests
 			Assert.False(pattern.GetCell(0, 4).HasVolume);
 			NesTracker.CurrentInstrumentNumber = -1;
 		}
+
+		private static Pattern Column(params int[] volumes)
+		{
+			Pattern p = new Pattern();
+			for (int r = 0; r < volumes.Length; r++)
+				p.GetCell(0, r).Volume = volumes[r];
+			return p;
+		}
+
+		private static string Volumes(Pattern p, int rows)
+		{
+			string s = "";
+			for (int r = 0; r < rows; r++)
+				s += p.GetCell(0, r).HasVolume ? p.GetCell(0, r).Volume.ToString() : ".";
+			return s;
+		}
+
+		[Fact]
+		public void PasteOverwritesInsertsOrMixes()
+		{
+			DataCell[][] clip = Column(1, -1).GetPortion(new Rectangle(0, 0, 1, 2));
+			Pattern p = Column(5, 6, 7);
+			p.Paste(clip, new Point(0, 1), false, false);
+			Assert.Equal("51.", Volumes(p, 3));
+			p = Column(5, 6, 7);
+			p.Paste(clip, new Point(0, 1), true, false);
+			Assert.Equal("51.67", Volumes(p, 5));
+			p = Column(5, -1, 7);
+			p.Paste(Column(1, 2, 3).GetPortion(new Rectangle(0, 0, 1, 3)), new Point(0, 0), false, true);
+			Assert.Equal("527", Volumes(p, 3));
+			// A note column pasted onto the speed column is left out.
+			p.Paste(clip, new Point(5, 0), false, false);
+			Assert.True(p.SpeedSettings[0].IsEmpty);
+		}
+
+		[Fact]
+		public void StretchSpreadsAndShrinkCloses()
+		{
+			Pattern p = Column(1, 2, 3);
+			p.Stretch(new Rectangle(0, 0, 1, 3));
+			Assert.Equal("1.2.3.", Volumes(p, 6));
+			p.Shrink(new Rectangle(0, 0, 1, 6));
+			Assert.Equal("123...", Volumes(p, 6));
+		}
+
+		[Fact]
+		public void InterpolateSlidesBetweenTheEndsAndIncrementSkipsEmptyCells()
+		{
+			Pattern p = Column(0, -1, -1, -1, 8);
+			p.InterpolateValues(new Rectangle(0, 0, 1, 5));
+			Assert.Equal("02468", Volumes(p, 5));
+			p.GetCell(0, 1).ClearVolume();
+			p.IncrementValues(new Rectangle(0, 0, 6, 5), 1);
+			Assert.Equal("1.578", Volumes(p, 5));
+		}
+
+		[Fact]
+		public void InsertAndDeleteShiftOneColumn()
+		{
+			Pattern p = Column(1, 2, 3);
+			p.GetCell(1, 0).Volume = 4;
+			p.InsertRow(0, 1);
+			Assert.Equal("1.23", Volumes(p, 4));
+			Assert.Equal(4, p.GetCell(1, 0).Volume);
+			p.DeleteRow(0, 0);
+			Assert.Equal(".23.", Volumes(p, 4));
+		}
+
+		[Fact]
+		public void CellSubcellsTakeOnlyTheirKeys()
+		{
+			PatternCell c = new PatternCell();
+			Assert.True(c.Input(1, Keys.P));
+			Assert.False(c.Input(1, Keys.Q));
+			Assert.False(c.Input(2, Keys.D9));
+			Assert.True(c.Input(2, Keys.NumPad8));
+			Assert.True(c.Input(3, Keys.D4));
+			Assert.Equal("... P 8 4", c.ToString());
+			Assert.True(c.IsolatedVolume);
+			c.Input(2, Keys.OemPeriod);
+			Assert.False(c.HasVolume);
+			SpeedSetting s = new SpeedSetting();
+			s.Input(0, Keys.D0);
+			Assert.Equal("=", s.ToString());
+		}
+
+		[Fact]
+		public void OrderListLoopsFromItsLpEntryAndEndsPastItsLength()
+		{
+			Sequence seq = new Sequence();
+			Assert.Equal(0, seq.GetLoopStart());
+			seq.Input(Keys.L, 0, 3, 0);
+			Assert.Equal(3, seq.GetLoopStart());
+			Assert.Equal("LP ", seq.GetRowString(3));
+			Assert.Equal(PatternIndex.Empty, seq.GetValueAt(seq.Length));
+			Assert.Equal(7, Sequence.CreateSinglePatternSequence(7).GetValueAt(0));
+		}
+
+		[Fact]
+		public void SampleReadsSixteenBitStereoAsMono()
+		{
+			MemoryStream ms = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(ms);
+			w.Write("RIFF".ToCharArray());
+			w.Write(44);
+			w.Write("WAVEfmt ".ToCharArray());
+			w.Write(16);
+			w.Write((short)1);
+			w.Write((short)2);
+			w.Write(8000);
+			w.Write(32000);
+			w.Write((short)4);
+			w.Write((short)16);
+			w.Write("data".ToCharArray());
+			w.Write(8);
+			foreach (short v in new short[] { 16384, 0, -32768, -32768 })
+				w.Write(v);
+			ms.Position = 0;
+			Sample s = new Sample(ms);
+			Assert.Equal(new[] { 0.25f, -1f }, s.Data);
+			Sample back = new Sample(s.ToStream());
+			Assert.Equal(s.Data, back.Data);
+		}
 	}
 }

@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using System.Windows.Forms;
+using Synorix.Audio;
 using Synorix.NesTracker.Song;
 using Synorix.NesTracker.Synth;
 using Xunit;
@@ -126,6 +129,86 @@ namespace Synorix.NesTracker.Tests
 			ChannelBase c = Channel(new InstrumentElement(InstrumentCommand.NoteOn, 2), new InstrumentElement(InstrumentCommand.LoopStart, 0),
 				new InstrumentElement(InstrumentCommand.VibeRate, 1), new InstrumentElement(InstrumentCommand.LoopEnd, 0));
 			Task run = Task.Run(() => { c.NextFrame(); c.NextFrame(); });
+			Assert.Same(run, await Task.WhenAny(run, Task.Delay(5000)));
+		}
+
+		[Fact]
+		public void SongLoopsFromItsLpEntryUntilLoopingIsOff()
+		{
+			Project project = new Project();
+			project.Patterns[0].Input(Keys.D0, 5, 0, 0);
+			project.Patterns[1].Input(Keys.D0, 5, 0, 0);
+			project.Sequence.Input(Keys.L, 0, 1, 0);
+			project.Sequence.Input(Keys.D1, 0, 2, 1);
+			SynthEngine synth = new SynthEngine();
+			synth.SetProject(project);
+			int rows = 0;
+			synth.NewRow += (s, e) => rows++;
+			synth.Play(project.Sequence);
+			Mix(synth, 44100);
+			Assert.True(synth.Playing);
+			Assert.Equal(2, synth.CurrentOrder);
+			Assert.Equal(1, synth.CurrentPatternNumber);
+			Assert.InRange(rows, 9, 11);
+			synth.LoopPlayback = false;
+			Mix(synth, 8820);
+			Assert.False(synth.Playing);
+		}
+
+		[Fact]
+		public void PreviewedNoteSoundsUntilItsChannelStops()
+		{
+			SynthEngine synth = new SynthEngine();
+			synth.SetProject(new Project());
+			synth.StartInstrument(1, new PatternCell { Note = new NotePitch(C4), Instrument = 0 });
+			Assert.True(Peak(Mix(synth, 4096)) > 500);
+			synth.StopChannel(1);
+			Assert.True(Peak(Mix(synth, 8192).Skip(6144).ToArray()) <= 1);
+		}
+
+		[Fact]
+		public void DmcChannelPlaysTheInstrumentsSampleAndStaysSilentWithoutAnInstrument()
+		{
+			SynthEngine synth = new SynthEngine();
+			Project project = new Project();
+			project.Patterns[0].GetCell(4, 0).Note = new NotePitch(C4);
+			synth.SetProject(project);
+			synth.Play(project.Sequence);
+			Assert.Equal(0, Peak(Mix(synth, 4096)));
+
+			Sample wave = new Sample();
+			wave.Data = Enumerable.Range(0, 4000).Select(i => i / 50 % 2 == 0 ? 1f : -1f).ToArray();
+			string path = Path.Combine(Path.GetTempPath(), "nestracker-dmc.wav");
+			using (FileStream fs = File.Create(path))
+				wave.ToStream().CopyTo(fs);
+			synth.SetSample(1, new DmcSample(path));
+			project.Patterns[0].GetCell(4, 0).Instrument = 1;
+			synth.Play(project.Sequence);
+			Assert.True(Peak(Mix(synth, 4096)) > 500);
+		}
+
+		[Fact]
+		public void RecordingWritesTheMixToAWaveFile()
+		{
+			SynthEngine synth = PlayNote(0);
+			synth.StartRecording();
+			Mix(synth, 4410);
+			synth.StopRecording();
+			using (FileStream fs = File.OpenRead("Output.wav"))
+			{
+				Sample s = new Sample(fs);
+				Assert.Equal(4410, s.Length);
+				Assert.True(s.Data.Max() > 0.01);
+			}
+		}
+
+		[Fact]
+		public async Task HighestSquareNoteDoesNotHang()
+		{
+			ChannelBase c = Channel(new InstrumentElement(InstrumentCommand.NoteOn, 2));
+			c.Note = new NotePitch(119);
+			c.NextFrame();
+			Task run = Task.Run(() => c.Mix(100));
 			Assert.Same(run, await Task.WhenAny(run, Task.Delay(5000)));
 		}
 
