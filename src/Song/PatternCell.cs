@@ -15,9 +15,6 @@ namespace Synorix.NesTracker.Song
 		public const Keys NoteOffKey = Keys.D1;
 
 		private NotePitch _note = NotePitch.Empty;
-		private int _instrument = -1;
-		private int _volume = -1;
-		private int _delay = 0;
 
 		public NotePitch Note
 		{
@@ -25,27 +22,15 @@ namespace Synorix.NesTracker.Song
 			set { _note = value; }
 		}
 
-		public int Instrument
-		{
-			get { return _instrument; }
-			set { _instrument = value; }
-		}
+		public int Instrument { get; set; } = -1;
 
-		public int Volume
-		{
-			get { return _volume; }
-			set { _volume = value; }
-		}
+		public int Volume { get; set; } = -1;
 
-		public int Delay
-		{
-			get { return _delay; }
-			set { _delay = value; }
-		}
+		public int Delay { get; set; }
 
 		public bool HasNote { get { return !_note.IsEmpty(); } }
-		public bool HasInstrument { get { return _instrument >= 0; } }
-		public bool HasVolume { get { return _volume >= 0; } }
+		public bool HasInstrument { get { return Instrument >= 0; } }
+		public bool HasVolume { get { return Volume >= 0; } }
 
 		/// <summary>
 		/// A volume with no note beside it.
@@ -54,7 +39,7 @@ namespace Synorix.NesTracker.Song
 
 		public void ClearVolume()
 		{
-			_volume = -1;
+			Volume = -1;
 		}
 
 		public void Transpose(int semitones)
@@ -67,13 +52,13 @@ namespace Synorix.NesTracker.Song
 		/// </summary>
 		public override int GenericValue
 		{
-			get { return HasVolume || !HasNote ? _volume : _note.Number; }
+			get { return HasVolume || !HasNote ? Volume : _note.Number; }
 			set
 			{
 				if (HasNote && !HasVolume)
 					_note = new NotePitch(Clamp(value, 0, NotePitch.MaxNote));
 				else
-					_volume = Clamp(value, 0, 8);
+					Volume = Clamp(value, 0, 8);
 			}
 		}
 
@@ -85,9 +70,9 @@ namespace Synorix.NesTracker.Song
 		public override void Init()
 		{
 			_note = NotePitch.Empty;
-			_instrument = -1;
-			_volume = -1;
-			_delay = 0;
+			Instrument = -1;
+			Volume = -1;
+			Delay = 0;
 		}
 
 		public override bool Input(int subCell, Keys k)
@@ -106,7 +91,7 @@ namespace Synorix.NesTracker.Song
 					{
 						_note = new NotePitch(NesTracker.BaseOctave * 12 + index);
 						if (NesTracker.CurrentInstrumentNumber >= 0)
-							_instrument = NesTracker.CurrentInstrumentNumber;
+							Instrument = NesTracker.CurrentInstrumentNumber;
 					}
 					else
 						return false;
@@ -115,25 +100,25 @@ namespace Synorix.NesTracker.Song
 					return true;
 				case 1:
 					if (clear)
-						_instrument = -1;
+						Instrument = -1;
 					else if (k >= Keys.A && k <= Keys.P)
-						_instrument = k - Keys.A;
+						Instrument = k - Keys.A;
 					else
 						return false;
 					return true;
 				case 2:
 					if (clear)
-						_volume = -1;
+						Volume = -1;
 					else if (digit >= 0 && digit <= 8)
-						_volume = digit;
+						Volume = digit;
 					else
 						return false;
 					return true;
 				default:
 					if (clear)
-						_delay = 0;
+						Delay = 0;
 					else if (digit >= 0)
-						_delay = digit;
+						Delay = digit;
 					else
 						return false;
 					return true;
@@ -142,7 +127,7 @@ namespace Synorix.NesTracker.Song
 
 		public override bool IsEmpty
 		{
-			get { return !HasNote && !HasInstrument && !HasVolume && _delay == 0; }
+			get { return !HasNote && !HasInstrument && !HasVolume && Delay == 0; }
 		}
 
 		public override object Clone()
@@ -153,25 +138,25 @@ namespace Synorix.NesTracker.Song
 		public override string ToString()
 		{
 			return _note.ToString()
-				+ (HasInstrument ? " " + (char)('A' + _instrument) : " .")
-				+ (HasVolume ? " " + _volume : " .")
-				+ (_delay > 0 ? " " + _delay : " |");
+				+ (HasInstrument ? " " + (char)('A' + Instrument) : " .")
+				+ (HasVolume ? " " + Volume : " .")
+				+ (Delay > 0 ? " " + Delay : " |");
 		}
 
 		public override void Unpack(BinaryReader reader)
 		{
 			_note = new NotePitch(reader.ReadInt16());
-			_instrument = reader.ReadSByte();
-			_volume = reader.ReadSByte();
-			_delay = reader.ReadByte();
+			Instrument = reader.ReadSByte();
+			Volume = reader.ReadSByte();
+			Delay = reader.ReadByte();
 		}
 
 		public override void Pack(BinaryWriter writer)
 		{
 			writer.Write((short)_note.Number);
-			writer.Write((sbyte)_instrument);
-			writer.Write((sbyte)_volume);
-			writer.Write((byte)_delay);
+			writer.Write((sbyte)Instrument);
+			writer.Write((sbyte)Volume);
+			writer.Write((byte)Delay);
 		}
 
 		private static int Clamp(int value, int min, int max)
