@@ -32,9 +32,30 @@ namespace Synorix.NesTracker.Song
 			get { return GetRowString(0).Length; }
 		}
 
-		public abstract void Unpack(BinaryReader reader);
+		/// <summary>
+		/// Reads a one-column grid (the order list, an instrument): its row count, then its cells;
+		/// rows past the count are emptied.
+		/// </summary>
+		public virtual void Unpack(BinaryReader reader)
+		{
+			int length = reader.ReadInt32();
+			for (int i = 0; i < length; ++i)
+			{
+				DataCell cell = (DataCell)channels[0][0].Clone();
+				cell.Unpack(reader);
+				if (i < Length)
+					channels[0][i] = cell;
+			}
+			for (int i = length; i < Length; ++i)
+				channels[0][i].Init();
+		}
 
-		public abstract void Pack(BinaryWriter writer);
+		public virtual void Pack(BinaryWriter writer)
+		{
+			writer.Write(Length);
+			foreach (DataCell cell in channels[0])
+				cell.Pack(writer);
+		}
 
 		/// <summary>
 		/// The text of a row: each cell followed by one separating space.

@@ -1,5 +1,3 @@
-using System.IO;
-
 namespace Synorix.NesTracker.Song
 {
 	/// <summary>
@@ -32,27 +30,6 @@ namespace Synorix.NesTracker.Song
 		public InstrumentElement[] CommandList
 		{
 			get { return (InstrumentElement[])channels[0]; }
-		}
-
-		public override void Unpack(BinaryReader reader)
-		{
-			int length = reader.ReadInt32();
-			for (int i = 0; i < length; ++i)
-			{
-				InstrumentElement e = new InstrumentElement();
-				e.Unpack(reader);
-				if (i < Length)
-					channels[0][i] = e;
-			}
-			for (int i = length; i < Length; ++i)
-				channels[0][i].Init();
-		}
-
-		public override void Pack(BinaryWriter writer)
-		{
-			writer.Write(Length);
-			foreach (DataCell e in channels[0])
-				e.Pack(writer);
 		}
 	}
 }

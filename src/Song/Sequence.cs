@@ -1,5 +1,3 @@
-using System.IO;
-
 namespace Synorix.NesTracker.Song
 {
 	/// <summary>
@@ -50,27 +48,6 @@ namespace Synorix.NesTracker.Song
 				if (GetValueAt(i) == PatternIndex.LoopStart)
 					return i;
 			return 0;
-		}
-
-		public override void Unpack(BinaryReader reader)
-		{
-			int length = reader.ReadInt32();
-			for (int i = 0; i < Length; ++i)
-				channels[0][i].Init();
-			for (int i = 0; i < length; ++i)
-			{
-				PatternIndex p = new PatternIndex();
-				p.Unpack(reader);
-				if (i < Length)
-					channels[0][i] = p;
-			}
-		}
-
-		public override void Pack(BinaryWriter writer)
-		{
-			writer.Write(Length);
-			foreach (DataCell p in channels[0])
-				p.Pack(writer);
 		}
 	}
 }
