@@ -33,6 +33,15 @@ namespace Synorix.NesTracker
 			// always intercept arrow keys
 			return true;
 		}
+
+		/// <summary>
+		/// Characters are taken too, so under Mono a letter that is a menu mnemonic (F, O, H)
+		/// reaches the editor and does not open the menu; Alt with the letter still does.
+		/// </summary>
+		protected override bool IsInputChar(char charCode)
+		{
+			return true;
+		}
 	
 		protected override void OnKeyDown(KeyEventArgs e)
 		{

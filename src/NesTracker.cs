@@ -159,6 +159,9 @@ namespace Synorix.NesTracker
 			WaveLib.WaveFormat fmt = new WaveLib.WaveFormat(44100, 16, 2);
 
 			synth = new Synth.Synth();// in the Synth directory
+			// The new synth takes the filter, gain and loop that the menu and status panel show.
+			synth.Filter = filterToolStripMenuItem.Checked;
+			songStatusPanel1.ApplySettings();
 			// During construction no project exists yet, so this is skipped and the constructor
 			// assigns one after the synth exists.
 			if (project != null)

@@ -39,8 +39,9 @@ namespace Synorix.NesTracker
             }
             catch (System.IO.FileLoadException fle)
             {
-                // Execution continues to Application.Run after this dialog.
+                // After this dialog the start goes on with a new song.
                 MessageBox.Show(fle.Message + Environment.NewLine + @"If this relates to the DirectSound DLL, then you need to install Managed DirectX.", "NesTracker");
+                nt = new NesTracker("");
             }
             catch (Exception e)
             {

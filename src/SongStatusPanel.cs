@@ -118,6 +118,15 @@ namespace Synorix.NesTracker
 			lblSpeed.Text = "Speed:   --";
 		}
 
+		/// <summary>
+		/// Hands the gain and loop shown here to the synth, as after a latency change.
+		/// </summary>
+		public void ApplySettings()
+		{
+			numGain_ValueChanged(this, EventArgs.Empty);
+			chkLoop_CheckedChanged(this, EventArgs.Empty);
+		}
+
 		private void numGain_ValueChanged(object sender, EventArgs e)
 		{
 			NesTracker.SetGain((int)numGain.Value);

@@ -48,13 +48,15 @@ namespace Synorix.NesTracker.Song
 		}
 
 		/// <summary>
-		/// The volume where one stands, else the note's number.
+		/// The volume where one stands, else the note's number. A note-off is left as it is.
 		/// </summary>
 		public override int GenericValue
 		{
 			get { return HasVolume || !HasNote ? Volume : _note.Number; }
 			set
 			{
+				if (_note.IsNoteOff() && !HasVolume)
+					return;
 				if (HasNote && !HasVolume)
 					_note = new NotePitch(Clamp(value, 0, NotePitch.MaxNote));
 				else

@@ -180,16 +180,24 @@ namespace Synorix.NesTracker.Tests
 		}
 
 		[Fact]
-		public void GainAndLoopReachTheSynth()
+		public void GainLoopAndFilterReachTheSynthAndOutliveALatencyChange()
 		{
 			SongStatusPanel panel = fixture.Get<SongStatusPanel>("songStatusPanel1");
 			NumericUpDown gain = PanelTests.Find<NumericUpDown>(panel);
 			CheckBox loop = PanelTests.Find<CheckBox>(panel);
+			ToolStripMenuItem filter = fixture.Get<ToolStripMenuItem>("filterToolStripMenuItem");
 			try
 			{
 				gain.Value = 3;
 				loop.Checked = false;
+				filter.PerformClick();
 
+				Assert.Equal(2.0 / 6.0, (double)SynthField("_gain"), 6);
+				Assert.False((bool)SynthField("_loopPlayback"));
+
+				fixture.Get<ToolStripMenuItem>("msToolStripMenuItem2").PerformClick();
+				object synth = fixture.Get<object>("synth");
+				Assert.False((bool)synth.GetType().GetField("Filter").GetValue(synth));
 				Assert.Equal(2.0 / 6.0, (double)SynthField("_gain"), 6);
 				Assert.False((bool)SynthField("_loopPlayback"));
 			}
@@ -197,6 +205,8 @@ namespace Synorix.NesTracker.Tests
 			{
 				gain.Value = 5;
 				loop.Checked = true;
+				filter.PerformClick();
+				fixture.Get<ToolStripMenuItem>("msToolStripMenuItem1").PerformClick();
 			}
 			Assert.Equal(1.0, (double)SynthField("_gain"), 6);
 		}

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Text;
@@ -127,6 +128,17 @@ namespace Synorix.NesTracker.Tests
 			NesTracker.CurrentInstrumentNumber = -1;
 		}
 
+		[Fact]
+		public void EditorsTakeTheLettersOfTheMenuMnemonics()
+		{
+			foreach (Control editor in new Control[] { new PatternEditor(), new Editor(1, new Instrument(null)) })
+				foreach (char c in "foh")
+				{
+					Message m = Message.Create(editor.Handle, 0x0102, (IntPtr)c, IntPtr.Zero); // WM_CHAR
+					Assert.Equal(PreProcessControlState.MessageNeeded, editor.PreProcessControlMessage(ref m));
+				}
+		}
+
 		private static Pattern Column(params int[] volumes)
 		{
 			Pattern p = new Pattern();
@@ -180,6 +192,20 @@ namespace Synorix.NesTracker.Tests
 			p.GetCell(0, 1).ClearVolume();
 			p.IncrementValues(new Rectangle(0, 0, 6, 5), 1);
 			Assert.Equal("1.578", Volumes(p, 5));
+		}
+
+		[Fact]
+		public void IncrementAndInterpolateLeaveNoteOffs()
+		{
+			Pattern p = new Pattern();
+			p.GetCell(0, 0).Note = new NotePitch(48);
+			p.GetCell(0, 1).Note = NotePitch.NoteOff;
+			p.GetCell(0, 2).Note = new NotePitch(52);
+			p.IncrementValues(new Rectangle(0, 0, 1, 3), 1);
+			Assert.True(p.GetCell(0, 1).Note.IsNoteOff());
+			Assert.Equal(53, p.GetCell(0, 2).Note.Number);
+			p.InterpolateValues(new Rectangle(0, 0, 1, 3));
+			Assert.True(p.GetCell(0, 1).Note.IsNoteOff());
 		}
 
 		[Fact]

@@ -194,7 +194,7 @@ namespace Synorix.NesTracker.Tests
 			synth.StartRecording();
 			Mix(synth, 4410);
 			synth.StopRecording();
-			using (FileStream fs = File.OpenRead("Output.wav"))
+			using (FileStream fs = File.OpenRead("NesTrackerOutput.wav"))
 			{
 				Sample s = new Sample(fs);
 				Assert.Equal(4410, s.Length);
