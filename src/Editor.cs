@@ -356,7 +356,7 @@ namespace Synorix.NesTracker
 
 		RectangleF GetDisplayArea()
 		{
-			CreateGraphics();
+			CreateGraphics().Dispose();
 		
 			// The "00 " prefix matches the two-digit row number and space that DrawCellText
 			// prepends, so the measured positions line up with the drawn text.
@@ -404,7 +404,11 @@ namespace Synorix.NesTracker
 			// Only one character range is set, so regions[0] holds its bounds.
 			Region[] regions = gfx.MeasureCharacterRanges(text, Font, layoutRect, format);
 
-			return regions[0].GetBounds(gfx);
+			RectangleF bounds = regions[0].GetBounds(gfx);
+			regions[0].Dispose();
+			format.Dispose();
+			gfx.Dispose();
+			return bounds;
 		}
 
 		#endregion
@@ -413,6 +417,7 @@ namespace Synorix.NesTracker
 
 		private readonly SolidBrush _cursorBrush = new SolidBrush( Color.FromArgb(64, 0, 0, 255) );
 		private readonly SolidBrush selectionBrush = new SolidBrush( Color.FromArgb(64, 255, 0, 255) );
+		private readonly SolidBrush _unfocusedBrush = new SolidBrush( Color.FromArgb(96, 64, 64, 64) );
 
 		internal int RowHighlightMinor
 		{
@@ -470,7 +475,7 @@ namespace Synorix.NesTracker
 				DrawCursor(gfx);
 			else
 				// fill to gray tint
-				gfx.FillRectangle(new SolidBrush(Color.FromArgb(96, 64, 64, 64)), 0, 0, backbuffer.Width, backbuffer.Height);
+				gfx.FillRectangle(_unfocusedBrush, 0, 0, backbuffer.Width, backbuffer.Height);
 
 			if (_playPosition >= 0)
 				DrawPlayCursor(gfx);
@@ -495,7 +500,7 @@ namespace Synorix.NesTracker
 						);
 				else if ((r % rowHighlightMinor) == 0)
 					gfx.FillRectangle(_rowMinorBrush, 
-						new RectangleF(0, r*CharHeight + subCellRects[0].Y, _backbufferWidth*CharHeight, CharHeight)
+						new RectangleF(0, r*CharHeight + subCellRects[0].Y, _backbufferWidth, CharHeight)
 						);
 			}
 		}
@@ -513,10 +518,18 @@ namespace Synorix.NesTracker
 
 		protected override void OnForeColorChanged(EventArgs e)
 		{
+			if (_cursorPen != null)
+			{
+				_cursorPen.Dispose();
+				_textBrush.Dispose();
+				_rowMajorBrush.Dispose();
+				_rowMinorBrush.Dispose();
+			}
 			_cursorPen = new Pen(ForeColor);
 			_textBrush = new SolidBrush(ForeColor);
 			_rowMajorBrush = new SolidBrush( Color.FromArgb(48, ForeColor.R, ForeColor.G, ForeColor.B) );
 			_rowMinorBrush =  new SolidBrush( Color.FromArgb(24, ForeColor.R, ForeColor.G, ForeColor.B) );
+			base.OnForeColorChanged(e);
 		}
 
 		private void DrawCursor(Graphics gfx)
@@ -621,6 +634,7 @@ namespace Synorix.NesTracker
 				// The buffer height is the row height times the row count plus an 8 px margin. For
 				// example, 16 px × 64 rows + 8 gives 1032.
 				_backbufferHeight = (int)(r.Height*Data.Length) + 8;
+				if (backbuffer != null) backbuffer.Dispose();
 				backbuffer = new Bitmap(_backbufferWidth, _backbufferHeight, PixelFormat.Format32bppPArgb);
 				
 				DrawBackBuffer();

@@ -149,7 +149,15 @@ namespace Synorix.NesTracker
 			if (synth != null)
 			{
 				synth.StopPlaying();
+				// A recording cannot move to the new synth, so the old one ends it and writes the
+				// file, and the menu shows that it stopped.
+				if (toolStripMenuItem4.Text == "Stop Recording")
+				{
+					toolStripMenuItem4_Click(toolStripMenuItem4, EventArgs.Empty);
+				}
 			}
+			// The new synth takes the mutes that the channel labels show.
+			bool[] muted = (synth != null) ? synth.MutedChannels : new bool[0];
 			int ms = 1000;
 
 			// The buffer size is the sample rate times the latency in seconds, multiplied before
@@ -168,6 +176,10 @@ namespace Synorix.NesTracker
 			{
 				// if there's a project loaded.
 				SetProject(project);
+			}
+			for (int i = 0; i < muted.Length; i++)
+			{
+				if (muted[i]) synth.ToggleMute(i);
 			}
 			// if the synth moves to the next row it lets us know
 			synth.NewRow += UpdateUI;
@@ -1250,16 +1262,23 @@ namespace Synorix.NesTracker
 			}
 
 			FileStream fs = new FileStream(FileName, FileMode.Create);
-			BinaryWriter writer = new BinaryWriter(fs);
-			project.Pack(writer);
-			writer.Flush();
-			fs.Close();
+			try
+			{
+				BinaryWriter writer = new BinaryWriter(fs);
+				project.Pack(writer);
+				writer.Flush();
+			}
+			finally
+			{
+				fs.Close();
+			}
 			return true;
 		}
 		/// <summary>
 		/// Open a .nest file by name.  
 		/// 
-		/// Note that if the file is not found it shows a message and keeps the current project.
+		/// Note that if the file is not found, or is not a song that can be read, it shows a
+		/// message and keeps the current project.
 		/// </summary>
 		/// <param name="filename"></param>
 		private void FileOpen(string filename)
@@ -1275,18 +1294,33 @@ namespace Synorix.NesTracker
 				MessageBox.Show("File not found: " + fnf.FileName);
 				return;
 			}
+			catch (DirectoryNotFoundException)
+			{
+				MessageBox.Show("File not found: " + filename);
+				return;
+			}
 
 			BinaryReader reader = new BinaryReader(fs);
 
 			Project project = null;
 
-			project = new Project();
-			project.Unpack(reader);
+			try
+			{
+				project = new Project();
+				project.Unpack(reader);
+			}
+			catch (Exception e)
+			{
+				MessageBox.Show("Error opening project!" + Environment.NewLine + e.Message);
+				return;
+			}
+			finally
+			{
+				fs.Close();
+			}
 
-			// Only the file name is stored in the project, without its folder.
-			project.FileName = Path.GetFileName(filename); // make sure there's no path
-
-			fs.Close();
+			// The whole path is kept, so Save writes back to the folder the song came from.
+			project.FileName = Path.GetFullPath(filename);
 
 			if (project == null)
 			{
@@ -1437,9 +1471,15 @@ namespace Synorix.NesTracker
 
 			string fname = saveFileDialog2.FileName;
 			FileStream fs = new FileStream(fname, FileMode.Create);
-			NSFSerializer nsfStore = new NSFSerializer(fs);			
-			nsfStore.Write(project);
-			fs.Close();
+			try
+			{
+				NSFSerializer nsfStore = new NSFSerializer(fs);			
+				nsfStore.Write(project);
+			}
+			finally
+			{
+				fs.Close();
+			}
 		}
 
 		private void keyCommandReferenceToolStripMenuItem_Click(object sender, EventArgs e)

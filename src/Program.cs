@@ -39,9 +39,9 @@ namespace Synorix.NesTracker
             }
             catch (System.IO.FileLoadException fle)
             {
-                // After this dialog the start goes on with a new song.
+                // The program cannot run without the library, so it ends after this dialog.
                 MessageBox.Show(fle.Message + Environment.NewLine + @"If this relates to the DirectSound DLL, then you need to install Managed DirectX.", "NesTracker");
-                nt = new NesTracker("");
+                return;
             }
             catch (Exception e)
             {

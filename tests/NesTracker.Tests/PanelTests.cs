@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -24,7 +25,7 @@ namespace Synorix.NesTracker.Tests
 			return All(parent).OfType<T>().First();
 		}
 
-		private static void Press(Control c, Keys k)
+		internal static void Press(Control c, Keys k)
 		{
 			typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke(c, new object[] { new KeyEventArgs(k) });
@@ -191,6 +192,9 @@ namespace Synorix.NesTracker.Tests
 				gain.Value = 3;
 				loop.Checked = false;
 				filter.PerformClick();
+				PanelTests.Press(fixture.Form, Keys.F9);
+				ToolStripMenuItem record = fixture.Get<ToolStripMenuItem>("toolStripMenuItem4");
+				record.PerformClick();
 
 				Assert.Equal(2.0 / 6.0, (double)SynthField("_gain"), 6);
 				Assert.False((bool)SynthField("_loopPlayback"));
@@ -200,15 +204,47 @@ namespace Synorix.NesTracker.Tests
 				Assert.False((bool)synth.GetType().GetField("Filter").GetValue(synth));
 				Assert.Equal(2.0 / 6.0, (double)SynthField("_gain"), 6);
 				Assert.False((bool)SynthField("_loopPlayback"));
+				Assert.True(((Synth.Synth)synth).MutedChannels[0]);
+				Assert.Equal("Record to Wav", record.Text);
+				Assert.False((bool)SynthField("_recording"));
 			}
 			finally
 			{
 				gain.Value = 5;
 				loop.Checked = true;
 				filter.PerformClick();
+				PanelTests.Press(fixture.Form, Keys.F9);
 				fixture.Get<ToolStripMenuItem>("msToolStripMenuItem1").PerformClick();
 			}
 			Assert.Equal(1.0, (double)SynthField("_gain"), 6);
+		}
+
+		[Fact]
+		public void SaveWritesAnOpenedSongBackToItsFolder()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "nestracker-songs");
+			Directory.CreateDirectory(folder);
+			string path = Path.Combine(folder, "song.nest");
+			using (FileStream fs = new FileStream(path, FileMode.Create))
+				new Project().Pack(new BinaryWriter(fs));
+			File.Delete("song.nest");
+			MethodInfo setProject = typeof(NesTracker).GetMethod("SetProject", BindingFlags.NonPublic | BindingFlags.Instance);
+			try
+			{
+				typeof(NesTracker).GetMethod("FileOpen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fixture.Form, new object[] { path });
+				fixture.Get<Project>("project").Header.SongName = "Saved";
+				typeof(NesTracker).GetMethod("FileSave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fixture.Form, null);
+
+				Assert.False(File.Exists("song.nest"));
+				Project saved = new Project();
+				using (FileStream fs = new FileStream(path, FileMode.Open))
+					saved.Unpack(new BinaryReader(fs));
+				Assert.Equal("Saved", saved.Header.SongName);
+			}
+			finally
+			{
+				setProject.Invoke(fixture.Form, new object[] { new Project() });
+			}
 		}
 	}
 }
