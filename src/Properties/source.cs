@@ -271,6 +271,10 @@ namespace Synorix.NesTracker.Synth {
                     case 22050:
                         _mixingRate = value;
                         _soundChip = new SoundChip(this, _project.Instruments, _mixingRate);
+                        lowPassFilter = new Filter(_mixingRate, true);
+                        lowPassFilter.SetParams(9000, 1.0);
+                        highPassFilter = new Filter(_mixingRate, false);
+                        highPassFilter.SetParams(30, 1.0);
                         break;
                     default:
                         throw new ArgumentException("mixing rate can only be set to 22050 or 44100.");
@@ -279,10 +283,13 @@ namespace Synorix.NesTracker.Synth {
         }
 
         public void StartRecording() {
+            _waveWriter = new WaveWriter { Filename = "NesTrackerOutput.wav" };
             _recording = true;
         }
 
         public void StopRecording() {
+            if (!_recording)
+                return;
             _recording = false;
             _waveWriter.CreateWaveFile();
         }
@@ -453,7 +460,7 @@ namespace Synorix.NesTracker.Synth {
             }
 
             for (int i = 0; i < buffer.Length; i++) {
-                short val = (short)(buffer[i] * 32768.0);
+                short val = (short)Math.Max(-32768.0, Math.Min(32767.0, buffer[i] * 32768.0));
 
                 byte lo = BitConverter.GetBytes(val)[0];
                 byte hi = BitConverter.GetBytes(val)[1];

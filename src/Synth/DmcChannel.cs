@@ -37,6 +37,7 @@ namespace Synorix.NesTracker.Synth
         {
             wavePosition = 0;
             t_seqPos = 0;
+            _fading = false;
             // The sample channel is gated by Volume 1 and picks its sample through Duty.
             Volume = 1; // DMC "volume" is actually duty... so this is OK
             Duty = duty;
@@ -139,23 +140,22 @@ namespace Synorix.NesTracker.Synth
                 if ((--_shiftpos) < 0 && !Stopped)  // bypass on note delay
                 {
                     _shiftpos = 7;
-                    wavePosition++;
                     if (wavePosition >= _samples[Duty].DmcData.Length)
                     {
-                        if (_samples[Duty].Loop)
+                        if (_samples[Duty].Loop && _samples[Duty].DmcData.Length > 0)
                         {
                             wavePosition = 0;
                         }
                         else
                         {
-                            // A non-looping sample fades its level to zero instead of dropping at
-                            // once.
+                            // A non-looping or empty sample fades its level to zero instead of
+                            // dropping at once.
                             _fading = true;
                             _fadeTimer = 16;
                             return;
                          }
                     }
-                    _tempsample = Stopped ? (byte)0 : _samples[Duty].DmcData[wavePosition];
+                    _tempsample = Stopped ? (byte)0 : _samples[Duty].DmcData[wavePosition++];
                 }
                 // Each bit, low bit first, raises or lowers the level by one, within 0..63.
                 if ((_tempsample & 1) == 1)

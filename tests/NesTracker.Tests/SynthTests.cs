@@ -185,6 +185,34 @@ namespace Synorix.NesTracker.Tests
 			project.Patterns[0].GetCell(4, 0).Instrument = 1;
 			synth.Play(project.Sequence);
 			Assert.True(Peak(Mix(synth, 4096)) > 500);
+
+			// Unfiltered, the mix never goes below zero: a loud level at top gain is clipped, not
+			// wrapped.
+			synth.Filter = false;
+			synth.Gain = 8;
+			Assert.True(Mix(synth, 4096).Min() >= 0);
+
+			// A note that starts while the last one fades out is not cut by that fade.
+			wave.Data = Enumerable.Repeat(1f, 800).ToArray();
+			using (FileStream fs = File.Create(path))
+				wave.ToStream().CopyTo(fs);
+			DmcChannel c = new DmcChannel();
+			c.SetSample(0, new DmcSample(path));
+			c.Instrument = project.Instruments[0];
+			c.ChannelVolume = 8;
+			c.Note = new NotePitch(C4);
+			c.NextFrame();
+			c.Mix(8800);
+			c.Note = new NotePitch(C4);
+			c.NextFrame();
+			Assert.True(c.Mix(2000).Last() > 0);
+
+			// A slot with no sample but Loop ticked stays silent instead of failing.
+			c.SetSample(1, new DmcSample { Loop = true });
+			c.Instrument = project.Instruments[1];
+			c.Note = new NotePitch(C4);
+			c.NextFrame();
+			Assert.Equal(0, c.Mix(2000).Last());
 		}
 
 		[Fact]
@@ -200,6 +228,14 @@ namespace Synorix.NesTracker.Tests
 				Assert.Equal(4410, s.Length);
 				Assert.True(s.Data.Max() > 0.01);
 			}
+
+			// A second take holds only itself, and a stop with nothing recording keeps the file.
+			synth.StartRecording();
+			Mix(synth, 441);
+			synth.StopRecording();
+			new SynthEngine().StopRecording();
+			using (FileStream fs = File.OpenRead("NesTrackerOutput.wav"))
+				Assert.Equal(441, new Sample(fs).Length);
 		}
 
 		[Fact]
