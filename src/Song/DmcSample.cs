@@ -30,7 +30,7 @@ namespace Synorix.NesTracker.Song
 
 		public DmcSample(string wavFile)
 		{
-			using (Stream s = new FileStream(wavFile, FileMode.Open))
+			using (Stream s = new FileStream(wavFile, FileMode.Open, FileAccess.Read))
 			{
 				_originalSample = new Sample(s);
 				_originalSample.BitRate = 8;
@@ -191,7 +191,7 @@ namespace Synorix.NesTracker.Song
 			// place.
 			writer.Write(0); // write a placeholder in case the sample is empty/invalid
 
-			writer.Write(Name.PadRight(32).ToCharArray());
+			writer.Write(Name.PadRight(32).ToCharArray(), 0, 32);
 			writer.Write((short)Oversampling);
 			writer.Write((short)(Loop ? 1 : 0));
 

@@ -302,7 +302,7 @@ namespace Synorix.NesTracker.Song {
                     }
                     if ((channelData[i, 4] & 0x10) != 0) {
                         if (lastSpeedLength == 0) {
-                            if (pattern.SpeedSettings[j].IsEmpty) {
+                            if (pattern.SpeedSettings[j].IsEmpty || pattern.SpeedSettings[j].IsCut) {
                                 byte length = 0;
                                 while (length < 15 && length + j + 1 < patLength
                                        && (pattern.SpeedSettings[length + j + 1].IsEmpty
@@ -377,6 +377,10 @@ namespace Synorix.NesTracker.Song {
                     writer.BaseStream.Seek(temp, SeekOrigin.Begin);
                     loopStayPos = temp;
                     loopByte = 0;
+                    // Reserves the next eight samples' loop-flag byte, counted in headerLength.
+                    if (i + 1 < project.Samples.Length) {
+                        writer.Write((byte)0x00);
+                    }
                 }
                 if (length > 0) {
                     sampleCount++;

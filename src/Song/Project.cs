@@ -136,7 +136,7 @@ namespace Synorix.NesTracker.Song
 			Version v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 			writer.Write(v.Major);
 			writer.Write(v.Minor);
-			writer.Write(v.Revision);
+			writer.Write(v.Build);
 
 			writer.Seek(32, SeekOrigin.Begin);
 			writer.Write(new char[] { 'h', 'e', 'a', 'd' });

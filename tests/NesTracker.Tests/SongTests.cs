@@ -16,7 +16,7 @@ namespace Synorix.NesTracker.Tests
 
 		private static string WriteWav(float[] data)
 		{
-			string path = Path.Combine(Path.GetTempPath(), "nestracker-test.wav");
+			string path = Path.Combine(Path.GetTempPath(), "nestracker-test-sample-of-a-long-name.wav");
 			Sample s = new Sample();
 			s.Data = data;
 			using (FileStream fs = File.Create(path))
@@ -77,7 +77,8 @@ namespace Synorix.NesTracker.Tests
 			Assert.Equal(InstrumentCommand.Wait, e.Cmd);
 			Assert.Equal(4, e.Arg);
 			DmcSample s = opened.Samples[2];
-			Assert.Equal("nestracker-test", s.Name);
+			// The file's name is cut to the 32 characters that the song keeps.
+			Assert.Equal("nestracker-test-sample-of-a-long", s.Name);
 			Assert.True(s.Loop);
 			Assert.Equal(2, s.Oversampling);
 			Assert.Equal(saved.Samples[2].DmcData, s.DmcData);
@@ -88,7 +89,11 @@ namespace Synorix.NesTracker.Tests
 		public void NsfHoldsTheEngineWithTheNamesThenTheSongData()
 		{
 			MemoryStream ms = new MemoryStream();
-			new NSFSerializer(ms).Write(MakeSong());
+			Project song = MakeSong();
+			song.Patterns[1].Input(Keys.D3, 5, 0, 0);
+			song.Patterns[1].Input(Keys.D5, 5, 1, 0);
+			song.Patterns[1].Input(Keys.D0, 5, 18, 0);
+			new NSFSerializer(ms).Write(song);
 			byte[] nsf = ms.ToArray();
 
 			Assert.Equal("NESM\x1a", Encoding.ASCII.GetString(nsf, 0, 5));
@@ -101,6 +106,11 @@ namespace Synorix.NesTracker.Tests
 			// length byte counts the two real orders plus two, then the loop order (1) plus two.
 			int sequence = nsf[dataStart + 6] | nsf[dataStart + 7] << 8;
 			Assert.Equal(new byte[] { 4, 3 }, new[] { nsf[sequence - 0x8000 + 128], nsf[sequence - 0x8000 + 129] });
+			// Pattern 1 is 19 rows, up to its cut; only its speed column has data: speed 3 on row 0,
+			// then packed rows: a header byte (entry 0 is a value), +2 and a skip of 15, and the
+			// cut row as a skip of 0.
+			int pattern = (nsf[dataStart + 14] | nsf[dataStart + 15] << 8) - 0x8000 + 128;
+			Assert.Equal(new byte[] { 19, 0, 0, 0, 0, 0x10, 3, 0, 0x01, 0xF2, 0x00 }, new ArraySegment<byte>(nsf, pattern, 11));
 		}
 
 		[Fact]
