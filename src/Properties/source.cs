@@ -247,7 +247,7 @@ namespace Synorix.NesTracker.Synth {
         private Project _project;
 
         public event EventHandler NewRow;
-        private WaveWriter _waveWriter = new WaveWriter { Filename = "NesTrackerOutput.wav" };
+        private WaveWriter _waveWriter;
         private bool _recording = false;
 
         private PatternCell _bufferedCell = null;
